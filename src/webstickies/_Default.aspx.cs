@@ -1,0 +1,22 @@
+using System;
+using System.Web;
+using System.Web.Security;
+using System.Web.UI;
+using System.Web.UI.HtmlControls;
+using System.Web.UI.WebControls;
+using System.Web.UI.WebControls.WebParts;
+using umbraco.DataLayer;
+using umbraco.BusinessLogic;
+
+namespace webstickies
+{
+    public class _Default : System.Web.UI.Page
+    {
+        protected HtmlForm form1;
+
+        protected void Page_Load(object sender, EventArgs e)
+        {
+
+        }
+    }
+}
