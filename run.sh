@@ -9,6 +9,7 @@ rm -rf out && mkdir -p out/bin out/usercontrols out/App_Data
 cp -r stubs/umbraco/site/. out/
 cp src/*/bin/Debug/net48/*.dll out/bin/
 cp src/installer/*.ascx out/usercontrols/
+cp src/webstickies/*.aspx out/
 site=$PWD/out
 cat > out/nginx.conf <<CONF
 daemon off; pid $site/nginx.pid; error_log $site/nginx.log;

@@ -90,6 +90,14 @@ public class SiteTests
         Assert.Equal(HttpStatusCode.Forbidden, Base("getnote/105").StatusCode);
     }
 
+    [Fact]
+    public void TheNotesPageIsServedWithItsFormAndScript()
+    {
+        string page = Get("webstickypage.aspx");
+        Assert.Contains("<form method=\"post\" action=\"webstickypage.aspx\" id=\"form1\">", page);
+        Assert.Contains("callWs(['getnotes', nodeId]", page);
+    }
+
     static string Describe(XmlNode note)
     {
         return note.Attributes["xPosition"].Value + " " + note.Attributes["yPosition"].Value + " " + note.Attributes["user"].Value + " " + note.InnerText;
