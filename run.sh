@@ -32,5 +32,5 @@ trap 'kill $(jobs -p) 2>/dev/null' EXIT
 python3 stubs/sqlserver.py 1433 out/App_Data/umbraco.db &
 fastcgi-mono-server4 --applications=/:$site --socket=tcp:127.0.0.1:9000 &
 nginx -c $site/nginx.conf &
-until curl -s -o /dev/null http://127.0.0.1:8080/; do sleep 1; done
+until curl -sf -o /dev/null "http://127.0.0.1:8080/umbraco/login.aspx?user=0"; do sleep 1; done
 if [ "$1" = test ]; then dotnet test tests; else wait; fi
