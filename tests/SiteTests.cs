@@ -50,6 +50,7 @@ public class SiteTests
         Assert.Equal(1, extensions.Count);
         Assert.Equal(3, extensions[0].SelectNodes("permission[@allowAll='true' and (@method='getnotes' or @method='savenote' or @method='deletenote')]").Count);
     }
+
     [Fact]
     public void ListsTheOpenNotesOfItsNodeOnly()
     {
