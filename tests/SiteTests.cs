@@ -54,13 +54,13 @@ public class SiteTests
     [Fact]
     public void ListsTheOpenNotesOfItsNodeOnly()
     {
-        string first = Save("-1/10/20/101/first%20note%2Fwith%20a%20slash");
+        string first = Save("-1/10/20/101/first%20%3Cnote%3E%20%26%20a%20slash%2F");
         string second = Save("-1/30/40/101/second");
         Save("-1/50/60/102/elsewhere");
         XmlNodeList notes = Notes("getnotes/101");
         Assert.Equal(2, notes.Count);
         Assert.Equal(first, notes[0].Attributes["id"].Value);
-        Assert.Equal("10 20 7 first note/with a slash", Describe(notes[0]));
+        Assert.Equal("10 20 7 first <note> & a slash/", Describe(notes[0]));
         Assert.Equal(second, notes[1].Attributes["id"].Value);
     }
 

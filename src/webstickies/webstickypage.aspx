@@ -25,10 +25,6 @@
             request.send();
         }
 
-        function escapeXml(text) {
-            return text.replace(/&/g, '&amp;').replace(/</g, '&lt;').replace(/>/g, '&gt;');
-        }
-
         // Shows a note and returns the function that saves it (a new note has id -1)
         function showNote(id, x, y, text) {
             var note = document.createElement('div');
@@ -39,7 +35,7 @@
             var textArea = note.lastChild;
             textArea.value = text;
             function save() {
-                callWs(['savenote', id, note.offsetLeft, note.offsetTop, nodeId, escapeXml(textArea.value)], function (xml) {
+                callWs(['savenote', id, note.offsetLeft, note.offsetTop, nodeId, textArea.value], function (xml) {
                     id = xml.getElementsByTagName('ws-note')[0].getAttribute('id');
                 });
             }

@@ -22,11 +22,12 @@ namespace webstickies
                 SqlHelper.CreateParameter("@nodeId", nodeID));
                 XmlDocument xmlDoc = new XmlDocument();
                 string xmlString = "";
+                using (dr)
                 while (dr.Read())
                 {
                     xmlString = xmlString + "<ws-note id=\"" + dr.GetInt("id").ToString() + "\" xPosition=\"" + dr.GetInt("x") + "\" yPosition=\"" + dr.GetInt("y") + "\" user=\"" + dr.GetInt("user") + "\">";
                     // Add the note text om the xml
-                    xmlString = xmlString + dr.GetString("noteText");
+                    xmlString = xmlString + System.Security.SecurityElement.Escape(dr.GetString("noteText"));
                     xmlString = xmlString + "</ws-note>";
                 }
                 xmlDoc.LoadXml("<ws><ws-notes>" + xmlString + "</ws-notes></ws>");
@@ -65,7 +66,7 @@ namespace webstickies
                 }
                 else {
                     // Insert the note
-                    int newId = SqlHelper.ExecuteScalar<int>("INSERT INTO [dbo].[pluginWebstickies]([user],[noteText],[nodeId],[isClosed],[x],[y]) VALUES(@user,@noteText,@nodeId,0x0,@x,@y);SELECT IDENT_CURRENT('pluginWebstickies')",
+                    int newId = SqlHelper.ExecuteScalar<int>("INSERT INTO [dbo].[pluginWebstickies]([user],[noteText],[nodeId],[isClosed],[x],[y]) VALUES(@user,@noteText,@nodeId,0x0,@x,@y);SELECT SCOPE_IDENTITY()",
                      SqlHelper.CreateParameter("@user", library.CurrentUser.Id),
                      SqlHelper.CreateParameter("@noteText", text),
                      SqlHelper.CreateParameter("@nodeId", nodeId),

@@ -66,7 +66,7 @@ namespace umbraco.DataLayer
 
         static T Execute<T>(string sql, IParameter[] parameters, Func<SqliteCommand, T> run)
         {
-            sql = Regex.Replace(sql.Replace("[dbo].", ""), @"IDENT_CURRENT\('\w+'\)", "last_insert_rowid()");
+            sql = Regex.Replace(sql.Replace("[dbo].", ""), @"SCOPE_IDENTITY\(\)", "last_insert_rowid()");
             using (SqliteConnection connection = new SqliteConnection("Data Source=" + ConfigurationManager.AppSettings["umbracoSqliteFile"]))
             using (SqliteCommand command = new SqliteCommand(sql, connection))
             {
