@@ -18,7 +18,7 @@ namespace installer
         
         protected void Page_Load(object sender, EventArgs e)
         {
-            addRestEXtensions();
+            addRestExtensions();
             CreateTable();                       
             literalRestExtension.Text = "Webstickies successfuly installed. Try it right now: <a target='_blank' href='/webstickypage.aspx'>WebSTickies</a><br />" + 
                     "Send any comments or bug reports to <a href='mailto:support@mail.example'>support@mail.example</a>.";
@@ -42,7 +42,7 @@ namespace installer
 
         }
 
-        private void addRestEXtensions() {
+        private void addRestExtensions() {
             
             XmlDocument restExtensions = new XmlDocument();
             restExtensions.Load(Server.MapPath("/config/") + "restExtensions.config");
@@ -68,7 +68,7 @@ namespace installer
                 aliasAttr.Value = "ws";
                 extensionElement.Attributes.Append(aliasAttr);
 
-                // Extension refEXtensions declaration
+                // Extension permission declaration
                 XmlNode permissionElement1 = restExtensions.CreateElement("permission");
                 extensionElement.AppendChild(permissionElement1);
 
@@ -80,7 +80,7 @@ namespace installer
                 allowAll1.Value = "true";
                 permissionElement1.Attributes.Append(allowAll1);
 
-                // Extension refEXtensions declaration
+                // Extension permission declaration
                 XmlNode permissionElement2 = restExtensions.CreateElement("permission");
                 extensionElement.AppendChild(permissionElement2);
 
@@ -92,7 +92,7 @@ namespace installer
                 allowAll2.Value = "true";
                 permissionElement2.Attributes.Append(allowAll2);
 
-                // Extension refEXtensions declaration
+                // Extension permission declaration
                 XmlNode permissionElement3 = restExtensions.CreateElement("permission");
                 extensionElement.AppendChild(permissionElement3);
 
