@@ -4,7 +4,6 @@ using System;
 using System.Configuration;
 using System.Data;
 using System.Data.Common;
-using System.Text.RegularExpressions;
 using Mono.Data.Sqlite;
 
 namespace umbraco.DataLayer
@@ -66,7 +65,7 @@ namespace umbraco.DataLayer
 
         static T Execute<T>(string sql, IParameter[] parameters, Func<SqliteCommand, T> run)
         {
-            sql = Regex.Replace(sql.Replace("[dbo].", ""), @"SCOPE_IDENTITY\(\)", "last_insert_rowid()");
+            sql = sql.Replace("[dbo].", "").Replace("SCOPE_IDENTITY()", "last_insert_rowid()");
             using (SqliteConnection connection = new SqliteConnection("Data Source=" + ConfigurationManager.AppSettings["umbracoSqliteFile"]))
             using (SqliteCommand command = new SqliteCommand(sql, connection))
             {
